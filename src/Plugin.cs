@@ -60,7 +60,7 @@ public sealed class Plugin : BaseUnityPlugin
         catch (System.Exception exception)
         {
             operational = false;
-            harmony.UnpatchSelf();
+            harmony.UnpatchAll(Id);
             Logger.LogError("Card Hotkeys could not patch this game version and is disabled. " + exception);
         }
     }
@@ -124,7 +124,7 @@ public sealed class Plugin : BaseUnityPlugin
         operational = false;
         // Removes patches when the plugin object is destroyed; Instance is cleared only if still
         // this one.
-        harmony?.UnpatchSelf();
+        harmony?.UnpatchAll(Id);
         if (Instance == this) Instance = null;
     }
 }
