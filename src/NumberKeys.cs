@@ -10,11 +10,11 @@ public static class NumberKeys
 {
     public static int GetNumber(Key key, out bool numpad)
     {
-        numpad = (int)key >= (int)Key.Numpad0 && (int)key <= (int)Key.Numpad9;
+        numpad = key >= Key.Numpad0 && key <= Key.Numpad9;
         if (numpad)
             return key - Key.Numpad0;
-        if ((int)key >= (int)Key.Digit1 && (int)key <= (int)Key.Digit9)
-            return (int)key - (int)Key.Digit1 + 1;
+        if (key >= Key.Digit1 && key <= Key.Digit9)
+            return key - Key.Digit1 + 1;
         // Top-row 0 is checked last and any other key yields -1, which callers treat as not a
         // number key.
         return key == Key.Digit0 ? 0 : -1;
